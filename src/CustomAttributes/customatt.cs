@@ -1,0 +1,1050 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using HarmonyLib;
+using UnityEngine;
+using UnityEngine.UI;
+using BepInEx;
+using BepInEx.Configuration;
+
+namespace CustomAttributes
+{
+	[UnityEngine.DisallowMultipleComponent]
+	public class CustomAttributeComponent : MonoBehaviour
+	{
+		public float safetyCritHit = 0f;
+		public float safetyCritHeal = 0f;
+		public float safetyAvoidance = 0f;
+
+		public static Dictionary<string, float> ManualCritRate = new Dictionary<string, float>();
+		public static Dictionary<string, float> ManualCritHeal = new Dictionary<string, float>();
+		public static Dictionary<string, float> ManualCritScaling = new Dictionary<string, float>();
+		public static Dictionary<string, float> ManualAvoidance = new Dictionary<string, float>();
+		public static Dictionary<string, float> ManualLeech = new Dictionary<string, float>();
+
+		public Character parentPlayer { get; private set; }
+
+		public virtual void Awake()
+		{
+			this.parentPlayer = base.GetComponent<Character>();
+		}
+
+		#region CritRateMethods
+		public void ManualCritRateStore(string modID, float value)
+		{
+			if (CustomAttributeComponent.ManualCritRate.ContainsKey(modID))
+			{
+				CustomAttributeComponent.ManualCritRate.Remove(modID);
+			}
+			CustomAttributeComponent.ManualCritRate.Add(modID, value);
+		}
+
+		public float GetManualCritRate()
+		{
+			float num = 0f;
+			foreach (KeyValuePair<string, float> keyValuePair in CustomAttributeComponent.ManualCritRate)
+			{
+				num += keyValuePair.Value;
+			}
+			return num;
+		}
+
+		public float CalculateFinalCritRate(float additionalCrit = 0f)
+		{
+			if (!this.parentPlayer.IsLocalPlayer)
+			{
+				return 0f;
+			}
+			return 0f + (this.GetManualCritRate() + CustomAttributeHelper.GetPassiveCritRate(this.parentPlayer) + CustomAttributeHelper.GetStatusCritRate(this.parentPlayer) + additionalCrit);
+		}
+
+		public bool ShouldCrit()
+		{
+			if (!this.CritAllowed())
+			{
+				return false;
+			}
+			float num = this.CalculateFinalCritRate(0f);
+			if (num >= 1f)
+			{
+				if (UnityEngine.Random.Range(1, 101) <= num + this.safetyCritHit)
+				{
+					this.safetyCritHit = 0f;
+					return true;
+				}
+				else
+				{
+					float num2 = num * 0.1f;
+					this.safetyCritHit += num2;
+				}
+			}
+			return false;
+		}
+
+		public bool CritAllowed()
+		{
+			foreach (KeyValuePair<string, float> keyValuePair in CustomAttributeHelper.StatusCritCancelers)
+			{
+				string key = keyValuePair.Key;
+				if (key != null)
+				{
+					if (this.parentPlayer.StatusEffectMngr.HasStatusEffect(key))
+					{
+						return false;
+					}
+				}
+			}
+			return true;
+		}
+		#endregion
+
+		#region CritHealMethods
+		public void ManualCritHealStore(string modID, float value)
+		{
+			if (CustomAttributeComponent.ManualCritHeal.ContainsKey(modID))
+			{
+				CustomAttributeComponent.ManualCritHeal.Remove(modID);
+			}
+			CustomAttributeComponent.ManualCritHeal.Add(modID, value);
+		}
+
+		public float GetManualCritHeal()
+		{
+			float num = 0f;
+			foreach (KeyValuePair<string, float> keyValuePair in CustomAttributeComponent.ManualCritHeal)
+			{
+				num += keyValuePair.Value;
+			}
+			return num;
+		}
+
+		public float CalculateFinalCritHealRate(float additionalCritHeal = 0f)
+		{
+			if (!this.parentPlayer.IsLocalPlayer)
+			{
+				return 0f;
+			}
+			return 0f + (this.GetManualCritHeal() + CustomAttributeHelper.GetPassiveCritHeal(this.parentPlayer) + CustomAttributeHelper.GetStatusCritHeal(this.parentPlayer) + additionalCritHeal);
+		}
+
+		public bool ShouldCritHeal(bool smallHeal = false)
+		{
+			float num = this.CalculateFinalCritHealRate(0f);
+			if (smallHeal)
+			{
+				num *= 0.5f;
+			}
+			if (num >= 1f)
+			{
+				if (UnityEngine.Random.Range(1, 101) <= num + this.safetyCritHeal)
+				{
+					this.safetyCritHeal = 0f;
+					return true;
+				}
+				else
+				{
+					float num2 = num * 0.1f;
+					this.safetyCritHeal += num2;
+				}
+			}
+			return false;
+		}
+		#endregion
+
+		#region CritScalingMethods
+		public void ManualCritScalingStore(string modID, float value)
+		{
+			if (CustomAttributeComponent.ManualCritScaling.ContainsKey(modID))
+			{
+				CustomAttributeComponent.ManualCritScaling.Remove(modID);
+			}
+			CustomAttributeComponent.ManualCritScaling.Add(modID, value);
+		}
+
+		public float GetManualCritScaling()
+		{
+			float num = 0f;
+			foreach (KeyValuePair<string, float> keyValuePair in CustomAttributeComponent.ManualCritScaling)
+			{
+				num += keyValuePair.Value;
+			}
+			return num;
+		}
+
+		public float CalculateFinalScalingCrit(float extraScalingCrit = 0f)
+		{
+			if (!this.parentPlayer.IsLocalPlayer)
+			{
+				return 0f;
+			}
+			return (CustomAttributeManager.BaseCritScaling + (this.GetManualCritScaling() + CustomAttributeHelper.GetPassiveCritScaling(this.parentPlayer) + CustomAttributeHelper.GetStatusCritScaling(this.parentPlayer) + extraScalingCrit)) / 100f + 1f;
+		}
+
+		public float ProcessCriticalScaling(float amount)
+		{
+			return CustomAttributeHelper.Rounder(amount * CalculateFinalScalingCrit(0f));
+		}
+		#endregion
+
+		#region AvoidanceMethods
+		public void ManualAvoidanceStore(string modID, float value)
+		{
+			if (CustomAttributeComponent.ManualAvoidance.ContainsKey(modID))
+			{
+				CustomAttributeComponent.ManualAvoidance.Remove(modID);
+			}
+			CustomAttributeComponent.ManualAvoidance.Add(modID, value);
+		}
+
+		public float GetManualAvoidance()
+		{
+			float num = 0f;
+			foreach (KeyValuePair<string, float> keyValuePair in CustomAttributeComponent.ManualAvoidance)
+			{
+				num += keyValuePair.Value;
+			}
+			return num;
+		}
+
+		public float CalculateFinalAvoidance(float additionalAvoidance = 0f)
+		{
+			if (!this.parentPlayer.IsLocalPlayer)
+			{
+				return 0f;
+			}
+			return 0f + (this.GetManualAvoidance() + CustomAttributeHelper.GetPassiveAvoidance(this.parentPlayer) + CustomAttributeHelper.GetStatusAvoidance(this.parentPlayer) + additionalAvoidance);
+		}
+
+		public bool ShouldAvoid()
+		{
+			if (!this.AvoidAllowed())
+			{
+				return false;
+			}
+			float num = this.CalculateFinalAvoidance(0f);
+			if (num >= 1f)
+			{
+				if (UnityEngine.Random.Range(1, 101) <= num + this.safetyAvoidance)
+				{
+					this.safetyAvoidance = 0f;
+					return true;
+				}
+				else
+				{
+					float num2 = num * 0.1f;
+					this.safetyAvoidance += num2;
+				}
+			}
+			return false;
+		}
+
+		public bool AvoidAllowed()
+		{
+			foreach (KeyValuePair<string, float> keyValuePair in CustomAttributeHelper.StatusAvoidCancelers)
+			{
+				string key = keyValuePair.Key;
+				if (key != null)
+				{
+					if (this.parentPlayer.StatusEffectMngr.HasStatusEffect(key))
+					{
+						return false;
+					}
+				}
+			}
+			return true;
+		}
+		#endregion
+
+		#region LeechMethods
+		public void ManualLeechStore(string modID, float value)
+		{
+			if (CustomAttributeComponent.ManualLeech.ContainsKey(modID))
+			{
+				CustomAttributeComponent.ManualLeech.Remove(modID);
+			}
+			CustomAttributeComponent.ManualLeech.Add(modID, value);
+		}
+
+		public float GetManualLeech()
+		{
+			float num = 0f;
+			foreach (KeyValuePair<string, float> keyValuePair in CustomAttributeComponent.ManualLeech)
+			{
+				num += keyValuePair.Value;
+			}
+			return num;
+		}
+
+		public float CalculateFinalLeech(float additionalLeech = 0f)
+		{
+			if (!this.parentPlayer.IsLocalPlayer)
+			{
+				return 0f;
+			}
+			return 0f + (this.GetManualLeech() + CustomAttributeHelper.GetPassiveLeech(this.parentPlayer) + CustomAttributeHelper.GetStatusLeech(this.parentPlayer) + additionalLeech);
+		}
+
+		public void DoLeech(float totalDamage)
+		{
+			float num = this.CalculateFinalLeech(0f);
+			if (num <= 0f)
+			{
+				return;
+			}
+			float amount = CustomAttributeHelper.Rounder(num / 100f * totalDamage);
+			float num2 = this.parentPlayer.Stats.CurrentStamina / this.parentPlayer.Stats.ActiveMaxStamina;
+			float num3 = this.parentPlayer.Stats.CurrentMana / this.parentPlayer.Stats.ActiveMaxMana;
+			if (num2 < num3)
+			{
+				this.parentPlayer.CharacterUI.ShowInfoNotification("Leech " + amount.ToString() + " to Stam");
+				this.parentPlayer.Stats.AffectStamina(amount);
+				return;
+			}
+			if (this.parentPlayer.Mana > 0f && num3 < num2)
+			{
+				this.parentPlayer.CharacterUI.ShowInfoNotification("Leech " + amount.ToString() + " to Mana");
+				this.parentPlayer.Stats.RestaureMana(new Tag[3], amount);
+			}
+		}
+		#endregion
+
+		#region SelfCritMethods
+		public float CalculateFinalSelfCrit(float additionalSelfCrit = 0f)
+		{
+			if (!this.parentPlayer.IsLocalPlayer)
+			{
+				return 0f;
+			}
+			return 0f + (CustomAttributeHelper.GetPassiveSelfCrit(this.parentPlayer) + CustomAttributeHelper.GetStatusSelfCrit(this.parentPlayer) + additionalSelfCrit);
+		}
+
+		public bool ShouldSelfCritFromAI()
+		{
+			float num = this.CalculateFinalSelfCrit(0f);
+			return num >= 1f && UnityEngine.Random.Range(1, 101) <= num;
+		}
+
+		public float ProcessSelfCritical(float amount)
+		{
+			float num = CustomAttributeManager.AIcritScaling / 100f + 1f;
+			return CustomAttributeHelper.Rounder(amount * num);
+		}
+		#endregion
+	}
+
+	public static class CustomAttributeHelper
+	{
+		public static float Rounder(float amount)
+		{
+			return (float)Math.Round(amount, 2);
+		}
+
+		#region CritRate
+		public static Dictionary<int, float> PassivesCritRate = new Dictionary<int, float>();
+
+		public static Dictionary<string, float> StatusCritRate = new Dictionary<string, float>();
+
+		public static Dictionary<string, float> StatusCritCancelers = new Dictionary<string, float>();
+
+		public static void PassiveCritRateStore(int skillID, float value)
+		{
+			PassivesCritRate.Add(skillID, value);
+		}
+
+		public static float GetPassiveCritRate(Character player)
+		{
+			if (PassivesCritRate.Count <= 0)
+			{
+				return 0f;
+			}
+			float num = 0f;
+			foreach (KeyValuePair<int, float> keyValuePair in CustomAttributeHelper.PassivesCritRate)
+			{
+				if (((CharacterKnowledge)player.Inventory.SkillKnowledge).IsItemLearned(keyValuePair.Key))
+				{
+					num += keyValuePair.Value;
+				}
+			}
+			return num;
+		}
+
+		public static void StatusCritRateStore(string skillID, float value)
+		{
+			StatusCritRate.Add(skillID, value);
+		}
+
+		public static float GetStatusCritRate(Character player)
+		{
+			if (StatusCritRate.Count <= 0)
+			{
+				return 0f;
+			}
+			float num = 0f;
+			foreach (KeyValuePair<string, float> keyValuePair in CustomAttributeHelper.StatusCritRate)
+			{
+				string key = keyValuePair.Key;
+				if (key != null)
+				{
+					if (player.StatusEffectMngr.HasStatusEffect(key))
+					{
+						num += player.StatusEffectMngr.GetStatusLevel(key) * keyValuePair.Value;
+					}
+				}
+			}
+			return num;
+		}
+
+		public static void StatusCritCancelerStore(string skillID, float value = 0f)
+		{
+			StatusCritCancelers.Add(skillID, value);
+		}
+		#endregion
+
+		#region CritHeal
+		public static Dictionary<int, float> PassivesCritHeal = new Dictionary<int, float>();
+
+		public static Dictionary<string, float> StatusCritHeal = new Dictionary<string, float>();
+
+		public static void PassiveCritHealStore(int skillID, float value)
+		{
+			PassivesCritHeal.Add(skillID, value);
+		}
+
+		public static float GetPassiveCritHeal(Character player)
+		{
+			if (PassivesCritHeal.Count <= 0)
+			{
+				return 0f;
+			}
+			float num = 0f;
+			foreach (KeyValuePair<int, float> keyValuePair in CustomAttributeHelper.PassivesCritHeal)
+			{
+				if (((CharacterKnowledge)player.Inventory.SkillKnowledge).IsItemLearned(keyValuePair.Key))
+				{
+					num += keyValuePair.Value;
+				}
+			}
+			return num;
+		}
+
+		public static void StatusCritHealStore(string skillID, float value)
+		{
+			StatusCritHeal.Add(skillID, value);
+		}
+
+		public static float GetStatusCritHeal(Character player)
+		{
+			if (StatusCritHeal.Count <= 0)
+			{
+				return 0f;
+			}
+			float num = 0f;
+			foreach (KeyValuePair<string, float> keyValuePair in CustomAttributeHelper.StatusCritHeal)
+			{
+				string key = keyValuePair.Key;
+				if (key != null)
+				{
+					if (player.StatusEffectMngr.HasStatusEffect(key))
+					{
+						num += player.StatusEffectMngr.GetStatusLevel(key) * keyValuePair.Value;
+					}
+				}
+			}
+			return num;
+		}
+		#endregion
+
+		#region CritScaling
+		public static Dictionary<int, float> PassivesCritScaling = new Dictionary<int, float>();
+
+		public static Dictionary<string, float> StatusCritScaling = new Dictionary<string, float>();
+
+		public static void PassiveCritScalingStore(int skillID, float value)
+		{
+			PassivesCritScaling.Add(skillID, value);
+		}
+
+		public static float GetPassiveCritScaling(Character player)
+		{
+			if (PassivesCritScaling.Count <= 0)
+			{
+				return 0f;
+			}
+			float num = 0f;
+			foreach (KeyValuePair<int, float> keyValuePair in CustomAttributeHelper.PassivesCritScaling)
+			{
+				if (((CharacterKnowledge)player.Inventory.SkillKnowledge).IsItemLearned(keyValuePair.Key))
+				{
+					num += keyValuePair.Value;
+				}
+			}
+			return num;
+		}
+
+		public static void StatusCritScalingStore(string skillID, float value)
+		{
+			StatusCritScaling.Add(skillID, value);
+		}
+
+		public static float GetStatusCritScaling(Character player)
+		{
+			if (StatusCritScaling.Count <= 0)
+			{
+				return 0f;
+			}
+			float num = 0f;
+			foreach (KeyValuePair<string, float> keyValuePair in CustomAttributeHelper.StatusCritScaling)
+			{
+				string key = keyValuePair.Key;
+				if (key != null)
+				{
+					if (player.StatusEffectMngr.HasStatusEffect(key))
+					{
+						num += player.StatusEffectMngr.GetStatusLevel(key) * keyValuePair.Value;
+					}
+				}
+			}
+			return num;
+		}
+		#endregion
+
+		#region Avoidance
+		public static Dictionary<int, float> PassivesAvoidance = new Dictionary<int, float>();
+
+		public static Dictionary<string, float> StatusAvoidance = new Dictionary<string, float>();
+
+		public static Dictionary<string, float> StatusAvoidCancelers = new Dictionary<string, float>();
+
+		public static void PassiveAvoidanceStore(int skillID, float value)
+		{
+			PassivesAvoidance.Add(skillID, value);
+		}
+
+		public static float GetPassiveAvoidance(Character player)
+		{
+			if (PassivesAvoidance.Count <= 0)
+			{
+				return 0f;
+			}
+			float num = 0f;
+			foreach (KeyValuePair<int, float> keyValuePair in CustomAttributeHelper.PassivesAvoidance)
+			{
+				if (((CharacterKnowledge)player.Inventory.SkillKnowledge).IsItemLearned(keyValuePair.Key))
+				{
+					num += keyValuePair.Value;
+				}
+			}
+			return num;
+		}
+
+		public static void StatusAvoidanceStore(string skillID, float value)
+		{
+			StatusAvoidance.Add(skillID, value);
+		}
+
+		public static float GetStatusAvoidance(Character player)
+		{
+			if (StatusAvoidance.Count <= 0)
+			{
+				return 0f;
+			}
+			float num = 0f;
+			foreach (KeyValuePair<string, float> keyValuePair in CustomAttributeHelper.StatusAvoidance)
+			{
+				string key = keyValuePair.Key;
+				if (key != null)
+				{
+					if (player.StatusEffectMngr.HasStatusEffect(key))
+					{
+						num += player.StatusEffectMngr.GetStatusLevel(key) * keyValuePair.Value;
+					}
+				}
+			}
+			return num;
+		}
+
+		public static void StatusAvoidCancelerStore(string skillID, float value = 0f)
+		{
+			StatusAvoidCancelers.Add(skillID, value);
+		}
+		#endregion
+
+		#region Leech
+		public static Dictionary<int, float> PassivesLeech = new Dictionary<int, float>();
+
+		public static Dictionary<string, float> StatusLeech = new Dictionary<string, float>();
+
+		public static void PassiveLeechStore(int skillID, float value)
+		{
+			PassivesLeech.Add(skillID, value);
+		}
+
+		public static float GetPassiveLeech(Character player)
+		{
+			if (PassivesLeech.Count <= 0)
+			{
+				return 0f;
+			}
+			float num = 0f;
+			foreach (KeyValuePair<int, float> keyValuePair in CustomAttributeHelper.PassivesLeech)
+			{
+				if (((CharacterKnowledge)player.Inventory.SkillKnowledge).IsItemLearned(keyValuePair.Key))
+				{
+					num += keyValuePair.Value;
+				}
+			}
+			return num;
+		}
+
+		public static void StatusLeechStore(string skillID, float value)
+		{
+			StatusLeech.Add(skillID, value);
+		}
+
+		public static float GetStatusLeech(Character player)
+		{
+			if (StatusLeech.Count <= 0)
+			{
+				return 0f;
+			}
+			float num = 0f;
+			foreach (KeyValuePair<string, float> keyValuePair in CustomAttributeHelper.StatusLeech)
+			{
+				string key = keyValuePair.Key;
+				if (key != null)
+				{
+					if (player.StatusEffectMngr.HasStatusEffect(key))
+					{
+						num += player.StatusEffectMngr.GetStatusLevel(key) * keyValuePair.Value;
+					}
+				}
+			}
+			return num;
+		}
+		#endregion
+
+		#region SelfCrit
+		public static Dictionary<int, float> PassivesSelfCrit = new Dictionary<int, float>();
+
+		public static Dictionary<string, float> StatusSelfCrit = new Dictionary<string, float>();
+
+		public static void PassiveSelfCritStore(int skillID, float value)
+		{
+			PassivesSelfCrit.Add(skillID, value);
+		}
+
+		public static float GetPassiveSelfCrit(Character player)
+		{
+			if (PassivesSelfCrit.Count <= 0)
+			{
+				return 0f;
+			}
+			float num = 0f;
+			foreach (KeyValuePair<int, float> keyValuePair in CustomAttributeHelper.PassivesSelfCrit)
+			{
+				if (((CharacterKnowledge)player.Inventory.SkillKnowledge).IsItemLearned(keyValuePair.Key))
+				{
+					num += keyValuePair.Value;
+				}
+			}
+			return num;
+		}
+
+		public static void StatusSelfCritStore(string skillID, float value)
+		{
+			StatusSelfCrit.Add(skillID, value);
+		}
+
+		public static float GetStatusSelfCrit(Character player)
+		{
+			if (StatusSelfCrit.Count <= 0)
+			{
+				return 0f;
+			}
+			float num = 0f;
+			foreach (KeyValuePair<string, float> keyValuePair in CustomAttributeHelper.StatusSelfCrit)
+			{
+				string key = keyValuePair.Key;
+				if (key != null)
+				{
+					if (player.StatusEffectMngr.HasStatusEffect(key))
+					{
+						num += player.StatusEffectMngr.GetStatusLevel(key) * keyValuePair.Value;
+					}
+				}
+			}
+			return num;
+		}
+		#endregion
+	}
+
+	public static class CustomAttributeManager
+	{
+		public static float BaseCritScaling = 50f;
+
+		public static float AIcritScaling = 50f;
+
+		[HarmonyPatch(typeof(Character), "ReceiveHit", new Type[]
+		{
+			typeof(UnityEngine.Object),
+			typeof(DamageList),
+			typeof(UnityEngine.Vector3),
+			typeof(UnityEngine.Vector3),
+			typeof(float),
+			typeof(float),
+			typeof(Character),
+			typeof(float),
+			typeof(bool)
+		})]
+		public class Character_ReceiveHit
+		{
+			[HarmonyPrefix]
+			public static void Prefix(Character __instance, UnityEngine.Object _damageSource, ref DamageList _damage, UnityEngine.Vector3 _hitDir, UnityEngine.Vector3 _hitPoint, float _angle, float _angleDir, Character _dealerChar, ref float _knockBack, bool _hitInventory)
+			{
+				if (_dealerChar == null || __instance == null)
+				{
+					return;
+				}
+				StatusEffect statusEffect = _damageSource as StatusEffect;
+				if (_dealerChar.IsLocalPlayer && __instance.IsAI)
+				{
+					CustomAttributeComponent component = _dealerChar.GetComponent<CustomAttributeComponent>();
+					if (component == null)
+					{
+						UnityEngine.Debug.LogError("Hit AttComponent Null!");
+						return;
+					}
+					if (statusEffect != null)
+					{
+						return;
+					}
+					if (component.ShouldCrit())
+					{
+						foreach (DamageType damageType in _damage.List)
+						{
+							int num = _damage.IndexOf(damageType.Type);
+							if (_damage[num] != null && _damage[num].Damage > 0f)
+							{
+								float num2 = component.ProcessCriticalScaling(_damage[num].Damage);
+								_damage[num].Damage = num2;
+							}
+						}
+						_dealerChar.CharacterUI.ShowInfoNotification("CRIT! " + ((int)_damage.TotalDamage).ToString());
+						TextDisplayManager.RegisterAttEvent(__instance.CenterPosition + new Vector3(0f, 0.4f, 0f), "CRIT!", Color.red);
+						Action<Character, Character, float> onCharacterCritEvent = CustomAttributesBase.Instance.OnCharacterCritEvent;
+						if (onCharacterCritEvent != null)
+						{
+							onCharacterCritEvent(_dealerChar, __instance, _damage.TotalDamage);
+						}
+					}
+					component.DoLeech(_damage.TotalDamage);
+					return;
+				}
+				if (__instance.IsLocalPlayer && _dealerChar.IsAI)
+				{
+					CustomAttributeComponent component2 = __instance.GetComponent<CustomAttributeComponent>();
+					if (component2 == null)
+					{
+						UnityEngine.Debug.LogError("Hit AttComponent Null!");
+						return;
+					}
+					if (component2.ShouldAvoid())
+					{
+						__instance.CharacterUI.ShowInfoNotification("Miss! " + _damage.TotalDamage.ToString());
+						Action<Character, Character, float> onCharacterAvoidEvent = CustomAttributesBase.Instance.OnCharacterAvoidEvent;
+						if (onCharacterAvoidEvent != null)
+						{
+							onCharacterAvoidEvent(__instance, _dealerChar, _damage.TotalDamage);
+						}
+						_damage.Clear();
+						_knockBack = 0f;
+						TextDisplayManager.RegisterAttEvent(__instance.CenterPosition + new Vector3(0f, 0.4f, 0f), "Miss!", Color.gray);
+						return;
+					}
+					if (component2.ShouldSelfCritFromAI())
+					{
+						foreach (DamageType damageType2 in _damage.List)
+						{
+							int num3 = _damage.IndexOf(damageType2.Type);
+							if (_damage[num3] != null && _damage[num3].Damage > 0f)
+							{
+								float num4 = component2.ProcessSelfCritical(_damage[num3].Damage);
+								_damage[num3].Damage = num4;
+							}
+						}
+						__instance.CharacterUI.ShowInfoNotification("Crushd!: " + ((int)_damage.TotalDamage).ToString());
+						TextDisplayManager.RegisterAttEvent(__instance.CenterPosition + new Vector3(0f, 0.4f, 0f), "Crush!", Color.yellow);
+						Action<Character, Character, float> onCharacterSelfCritFromAI = CustomAttributesBase.Instance.OnCharacterSelfCritFromAI;
+						if (onCharacterSelfCritFromAI != null)
+						{
+							onCharacterSelfCritFromAI(__instance, _dealerChar, _damage.TotalDamage);
+						}
+					}
+				}
+			}
+		}
+
+		[HarmonyPatch(typeof(CharacterStats), "AffectHealth")]
+		public class CharacterStats_AffectHealth
+		{
+			[HarmonyPrefix]
+			public static void Prefix(CharacterStats __instance, ref float _quantity)
+			{
+				if (_quantity <= 0f || __instance == null)
+				{
+					return;
+				}
+				if (!__instance.m_character.IsLocalPlayer)
+				{
+					return;
+				}
+				CustomAttributeComponent component = __instance.m_character.GetComponent<CustomAttributeComponent>();
+				if (component == null)
+				{
+					UnityEngine.Debug.LogError("AffectHealth AttComponent Null!");
+					return;
+				}
+				bool flag;
+				if (_quantity < 5f)
+				{
+					flag = component.ShouldCritHeal(true);
+				}
+				else
+				{
+					flag = component.ShouldCritHeal(false);
+				}
+				if (flag)
+				{
+					float num = component.ProcessCriticalScaling(_quantity);
+					Action<Character, float> onCharacterCritHealEvent = CustomAttributesBase.Instance.OnCharacterCritHealEvent;
+					if (onCharacterCritHealEvent != null)
+					{
+						onCharacterCritHealEvent(__instance.m_character, _quantity);
+					}
+					_quantity = num;
+					__instance.m_character.CharacterUI.ShowInfoNotification("CritHeal! " + num.ToString());
+				}
+			}
+		}
+	}
+
+	[BepInPlugin("jalrivan.customattributes", "Custom Attributes", "1.0.0")]
+	public class CustomAttributesBase : BaseUnityPlugin
+	{
+		public const string GUID = "jalrivan.customattributes";
+
+		public const string NAME = "Custom Attributes";
+
+		public const string VERSION = "1.0.0";
+
+		internal static BepInEx.Logging.ManualLogSource Log;
+
+		public static ConfigEntry<bool> ExampleConfig;
+
+		public static CustomAttributesBase Instance;
+
+		public Action<Character, Character, float> OnCharacterCritEvent;
+
+		public Action<Character, float> OnCharacterCritHealEvent;
+
+		public Action<Character, Character, float> OnCharacterAvoidEvent;
+
+		public Action<Character, Character, float> OnCharacterSelfCritFromAI;
+
+		[HarmonyPatch(typeof(Character), "Awake")]
+		public class CharacterAwakePatch
+		{
+			private static void Postfix(Character __instance)
+			{
+				if (__instance != null)
+				{
+					__instance.gameObject.AddComponent<CustomAttributeComponent>();
+				}
+			}
+		}
+
+		internal void Awake()
+		{
+			CustomAttributesBase.Log = base.Logger;
+			CustomAttributesBase.Log.LogMessage("Custom Attributes 1.0.0 Loaded");
+			CustomAttributesBase.Instance = this;
+			new Harmony("jalrivan.customattributes").PatchAll();
+			TextDisplayManager.Init();
+		}
+
+		internal void Update()
+		{
+			TextDisplayManager.Update();
+		}
+	}
+
+	public class TextInfo
+	{
+		public TextInfo(Vector3 pos)
+		{
+			this.hitPos = pos;
+			this.hitTime = Time.time;
+		}
+		public Vector3 hitPos;
+		public float hitTime;
+		public Text[] refTexts = new Text[2];
+	}
+
+	public class TextDisplayManager
+	{
+		private static readonly List<TextInfo> AttEvent = new List<TextInfo>();
+		private static readonly List<Text>[] TextPools = new List<Text>[]
+		{
+			new List<Text>(),
+			new List<Text>()
+		};
+
+		private static Canvas Canvas;
+
+		private static Font DefaultFont;
+
+		public static void RegisterAttEvent(Vector3 position, string attEventText, Color attEventColor)
+		{
+			TextInfo item = new TextInfo(position);
+			AttEvent.Add(item);
+			item.refTexts = BorrowOrCreateTexts(attEventText, attEventColor);
+		}
+
+		internal static void Init()
+		{
+			GameObject gameObject = new GameObject("CustomAttCanvas");
+			UnityEngine.Object.DontDestroyOnLoad(gameObject);
+			Canvas = gameObject.AddComponent<Canvas>();
+			Canvas.renderMode = RenderMode.ScreenSpaceOverlay;
+			Canvas.sortingOrder = 999;
+			Canvas.referencePixelsPerUnit = 100f;
+			CanvasScaler canvasScaler = gameObject.AddComponent<CanvasScaler>();
+			canvasScaler.referenceResolution = new Vector2(1920f, 1080f);
+			canvasScaler.screenMatchMode = CanvasScaler.ScreenMatchMode.Expand;
+			DefaultFont = Enumerable.First<Font>((IEnumerable<Font>)Resources.FindObjectsOfTypeAll<Font>(), ((Font it) => it.name.Contains("Philosopher")));
+		}
+
+		internal static void Update()
+		{
+			for (int num = AttEvent.Count - 1; num >= 0; num--)
+			{
+				TextInfo textInfo = AttEvent[num];
+				if (Time.time - textInfo.hitTime > 1.5f)
+				{
+					ReturnTexts(textInfo);
+					AttEvent.RemoveAt(num);
+				}
+				else
+				{
+					for (int i = 0; i < SplitScreenManager.Instance.LocalPlayerCount; i++)
+					{
+						Text text = textInfo.refTexts[i];
+						SplitPlayer splitPlayer = SplitScreenManager.Instance.LocalPlayers[i];
+						bool flag;
+						if (!MenuManager.Instance.IsMapDisplayed)
+						{
+							MenuPanel currentMenu = splitPlayer.AssignedCharacter.CharacterUI.GetCurrentMenu();
+							flag = (currentMenu != null && currentMenu.IsDisplayed);
+						}
+						else
+						{
+							flag = true;
+						}
+						Camera cameraScript = splitPlayer.CameraScript;
+						if (flag || Vector3.Distance(splitPlayer.AssignedCharacter.transform.position, textInfo.hitPos) > 50f)
+						{
+							text.gameObject.SetActive(false);
+						}
+						else
+						{
+							Vector3 vector = textInfo.hitPos + Vector3.up * (Time.time - textInfo.hitTime) * 0.5f;
+							Vector3 vector2 = cameraScript.WorldToViewportPoint(vector);
+							if (IsScreenPosVisible(ref vector2, i))
+							{
+								text.transform.position = new Vector3(vector2.x, vector2.y, 0f);
+								text.gameObject.SetActive(true);
+							}
+						}
+					}
+				}
+			}
+		}
+
+		internal static Text[] BorrowOrCreateTexts(string attEventText, Color attColor)
+		{
+			Text[] array = new Text[2];
+			for (int i = 0; i < 2; i++)
+			{
+				List<Text> list = TextPools[i];
+				if (Enumerable.Any<Text>((IEnumerable<Text>)list))
+				{
+					Text text = Enumerable.First<Text>((IEnumerable<Text>)list);
+					list.RemoveAt(0);
+					text.gameObject.SetActive(true);
+					array[i] = text;
+					text.text = attEventText;
+					text.color = attColor;
+				}
+				else
+				{
+					GameObject gameObject = new GameObject("Text")
+					{
+						transform = 
+						{
+							parent = Canvas.transform
+						}
+					};
+					RectTransform rectTransform = gameObject.AddComponent<RectTransform>();
+					rectTransform.pivot = new Vector2(0.5f, 0.5f);
+					rectTransform.anchorMin = rectTransform.pivot;
+					rectTransform.anchorMax = rectTransform.pivot;
+					rectTransform.sizeDelta = new Vector2(200f, 50f);
+					Text text2 = gameObject.AddComponent<Text>();
+					text2.text = attEventText;
+					text2.font = DefaultFont;
+					text2.fontSize = 20;
+					text2.color = attColor;
+					text2.alignment = TextAnchor.MiddleCenter;
+					array[i] = text2;
+				}
+			}
+			return array;
+		}
+
+		internal static void ReturnTexts(TextInfo attEvent)
+		{
+			for (int i = 0; i < 2; i++)
+			{
+				Text text = attEvent.refTexts[i];
+				text.gameObject.SetActive(false);
+				TextPools[i].Add(text);
+			}
+		}
+
+		private static bool IsScreenPosVisible(ref Vector3 screenPos, int splitID)
+		{
+			float num = 0f;
+			float num2 = 1080f;
+			screenPos.x *= Relative(1920f, false);
+			if (SplitScreenManager.Instance.LocalPlayerCount == 1)
+			{
+				screenPos.y *= Relative(1080f, true);
+				return screenPos.z > 0f && screenPos.x >= 0f && screenPos.x <= 1920f && screenPos.y >= num && screenPos.y <= num2;
+			}
+			screenPos.y *= Relative(540f, true);
+			if (splitID == 0)
+			{
+				num = Relative(540f, true);
+				screenPos.y += num;
+				return screenPos.z > 0f && screenPos.x >= 0f && screenPos.x <= Relative(1920f, false) && screenPos.y >= num && screenPos.y <= num2;
+			}
+			num2 = Relative(540f, true);
+			return screenPos.z > 0f && screenPos.x >= 0f && screenPos.x <= Relative(1920f, false) && screenPos.y >= num && screenPos.y <= num2;
+		}
+
+		public static float Relative(float offset, bool height = false)
+		{
+			return offset * (float)(height ? Screen.height : Screen.width) * 100f / (float)(height ? 1080 : 1920) * 0.01f;
+		}
+	}
+}
