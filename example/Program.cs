@@ -45,6 +45,7 @@ namespace CustomAttributes.Example
 			Console.WriteLine("Player health " + player.Stats.CurrentHealth);
 
 			PlayerLoop.RunFrame(0.5f);
+			// With one local player only the first split-screen slot's texts are placed; the second slot's stay at (0, 0).
 			Console.WriteLine("Floating texts shown at " + Time.time + " s:");
 			foreach (Text text in Resources.FindObjectsOfTypeAll<Text>().Where((Text it) => it.gameObject.activeSelf && it.transform.position.x > 0f))
 			{
