@@ -9,9 +9,9 @@ namespace BepInEx
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class BepInPlugin : Attribute
 	{
-		public BepInPlugin(string GUID, string Name, string Version)
+		public BepInPlugin(string guid, string name, string version)
 		{
-			this.Name = Name;
+			this.Name = name;
 		}
 
 		public string Name { get; }

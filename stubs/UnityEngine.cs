@@ -203,15 +203,14 @@ namespace UnityEngine
 
 	public class Camera : MonoBehaviour
 	{
-		public float fieldOfView = 60f;
-
-		// Viewport point of a world position for a camera that looks along +z: (0, 0) bottom left, (1, 1) top right, z the depth.
+		// Viewport point of a world position for a camera with a 60° field of view that looks along +z:
+		// (0, 0) bottom left, (1, 1) top right, z the depth.
 		public Vector3 WorldToViewportPoint(Vector3 position)
 		{
 			float x = position.x - this.transform.position.x;
 			float y = position.y - this.transform.position.y;
 			float z = position.z - this.transform.position.z;
-			float height = 2f * z * (float)Math.Tan(this.fieldOfView * Math.PI / 360.0);
+			float height = 2f * z * (float)Math.Tan(Math.PI / 6.0);
 			return new Vector3(0.5f + x / (height * Screen.width / Screen.height), 0.5f + y / height, z);
 		}
 	}
