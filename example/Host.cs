@@ -1,6 +1,5 @@
 // The host's part, which the game and BepInEx play around the plug-in: the game's managers and font, the plug-in
 // loaded as BepInEx's chainloader does, characters spawned and hits dealt as the game deals them.
-using CustomAttributes;
 using UnityEngine;
 
 namespace CustomAttributes.Example
