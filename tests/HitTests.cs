@@ -32,7 +32,13 @@ namespace CustomAttributes.Tests
 			this.player.Stats.CurrentMana = 20f;
 			Host.Hit(this.player, this.bandit, 20f);
 			Assert.Equal((90f, 22f), (this.player.Stats.CurrentStamina, this.player.Stats.CurrentMana));
-			Assert.Equal(new[] { "Leech 2 to Stam", "Leech 2 to Mana" }, this.player.CharacterUI.Notifications);
+			// Equal ratios, then no mana pool at all: stamina takes it.
+			this.player.Stats.CurrentMana = 90f;
+			Host.Hit(this.player, this.bandit, 20f);
+			this.player.Stats.CurrentMana = this.player.Stats.ActiveMaxMana = 0f;
+			Host.Hit(this.player, this.bandit, 20f);
+			Assert.Equal(94f, this.player.Stats.CurrentStamina);
+			Assert.Equal(new[] { "Leech 2 to Stam", "Leech 2 to Mana", "Leech 2 to Stam", "Leech 2 to Stam" }, this.player.CharacterUI.Notifications);
 		}
 
 		[Fact]

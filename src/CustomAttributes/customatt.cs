@@ -294,7 +294,7 @@ namespace CustomAttributes
 			float amount = CustomAttributeHelper.Rounder(num / 100f * totalDamage);
 			float num2 = this.parentPlayer.Stats.CurrentStamina / this.parentPlayer.Stats.ActiveMaxStamina;
 			float num3 = this.parentPlayer.Stats.CurrentMana / this.parentPlayer.Stats.ActiveMaxMana;
-			if (num2 < num3)
+			if (num2 <= num3 || this.parentPlayer.Mana <= 0f)
 			{
 				this.parentPlayer.CharacterUI.ShowInfoNotification("Leech " + amount.ToString() + " to Stam");
 				this.parentPlayer.Stats.AffectStamina(amount);
