@@ -360,7 +360,7 @@ namespace CustomAttributes
 			float num = 0f;
 			foreach (KeyValuePair<int, float> keyValuePair in CustomAttributeHelper.PassivesCritRate)
 			{
-				if (((CharacterKnowledge)player.Inventory.SkillKnowledge).IsItemLearned(keyValuePair.Key))
+				if (player.Inventory.SkillKnowledge.IsItemLearned(keyValuePair.Key))
 				{
 					num += keyValuePair.Value;
 				}
@@ -419,7 +419,7 @@ namespace CustomAttributes
 			float num = 0f;
 			foreach (KeyValuePair<int, float> keyValuePair in CustomAttributeHelper.PassivesCritHeal)
 			{
-				if (((CharacterKnowledge)player.Inventory.SkillKnowledge).IsItemLearned(keyValuePair.Key))
+				if (player.Inventory.SkillKnowledge.IsItemLearned(keyValuePair.Key))
 				{
 					num += keyValuePair.Value;
 				}
@@ -473,7 +473,7 @@ namespace CustomAttributes
 			float num = 0f;
 			foreach (KeyValuePair<int, float> keyValuePair in CustomAttributeHelper.PassivesCritScaling)
 			{
-				if (((CharacterKnowledge)player.Inventory.SkillKnowledge).IsItemLearned(keyValuePair.Key))
+				if (player.Inventory.SkillKnowledge.IsItemLearned(keyValuePair.Key))
 				{
 					num += keyValuePair.Value;
 				}
@@ -529,7 +529,7 @@ namespace CustomAttributes
 			float num = 0f;
 			foreach (KeyValuePair<int, float> keyValuePair in CustomAttributeHelper.PassivesAvoidance)
 			{
-				if (((CharacterKnowledge)player.Inventory.SkillKnowledge).IsItemLearned(keyValuePair.Key))
+				if (player.Inventory.SkillKnowledge.IsItemLearned(keyValuePair.Key))
 				{
 					num += keyValuePair.Value;
 				}
@@ -588,7 +588,7 @@ namespace CustomAttributes
 			float num = 0f;
 			foreach (KeyValuePair<int, float> keyValuePair in CustomAttributeHelper.PassivesLeech)
 			{
-				if (((CharacterKnowledge)player.Inventory.SkillKnowledge).IsItemLearned(keyValuePair.Key))
+				if (player.Inventory.SkillKnowledge.IsItemLearned(keyValuePair.Key))
 				{
 					num += keyValuePair.Value;
 				}
@@ -642,7 +642,7 @@ namespace CustomAttributes
 			float num = 0f;
 			foreach (KeyValuePair<int, float> keyValuePair in CustomAttributeHelper.PassivesSelfCrit)
 			{
-				if (((CharacterKnowledge)player.Inventory.SkillKnowledge).IsItemLearned(keyValuePair.Key))
+				if (player.Inventory.SkillKnowledge.IsItemLearned(keyValuePair.Key))
 				{
 					num += keyValuePair.Value;
 				}
@@ -921,7 +921,7 @@ namespace CustomAttributes
 			CanvasScaler canvasScaler = gameObject.AddComponent<CanvasScaler>();
 			canvasScaler.referenceResolution = new Vector2(1920f, 1080f);
 			canvasScaler.screenMatchMode = CanvasScaler.ScreenMatchMode.Expand;
-			DefaultFont = Enumerable.First<Font>((IEnumerable<Font>)Resources.FindObjectsOfTypeAll<Font>(), ((Font it) => it.name.Contains("Philosopher")));
+			DefaultFont = Resources.FindObjectsOfTypeAll<Font>().First((Font it) => it.name.Contains("Philosopher"));
 		}
 
 		internal static void Update()
@@ -976,9 +976,9 @@ namespace CustomAttributes
 			for (int i = 0; i < 2; i++)
 			{
 				List<Text> list = TextPools[i];
-				if (Enumerable.Any<Text>((IEnumerable<Text>)list))
+				if (list.Any())
 				{
-					Text text = Enumerable.First<Text>((IEnumerable<Text>)list);
+					Text text = list.First();
 					list.RemoveAt(0);
 					text.gameObject.SetActive(true);
 					array[i] = text;
@@ -987,13 +987,8 @@ namespace CustomAttributes
 				}
 				else
 				{
-					GameObject gameObject = new GameObject("Text")
-					{
-						transform = 
-						{
-							parent = Canvas.transform
-						}
-					};
+					GameObject gameObject = new GameObject("Text");
+					gameObject.transform.parent = Canvas.transform;
 					RectTransform rectTransform = gameObject.AddComponent<RectTransform>();
 					rectTransform.pivot = new Vector2(0.5f, 0.5f);
 					rectTransform.anchorMin = rectTransform.pivot;
@@ -1044,7 +1039,7 @@ namespace CustomAttributes
 
 		public static float Relative(float offset, bool height = false)
 		{
-			return offset * (float)(height ? Screen.height : Screen.width) * 100f / (float)(height ? 1080 : 1920) * 0.01f;
+			return offset * (height ? Screen.height : Screen.width) * 100f / (height ? 1080 : 1920) * 0.01f;
 		}
 	}
 }
