@@ -64,7 +64,7 @@ namespace CustomAttributes
 			{
 				return false;
 			}
-			float num = this.CalculateFinalCritRate(0f);
+			float num = this.CalculateFinalCritRate();
 			if (num >= 1f)
 			{
 				if (UnityEngine.Random.Range(1, 101) <= num + this.safetyCritHit)
@@ -74,8 +74,7 @@ namespace CustomAttributes
 				}
 				else
 				{
-					float num2 = num * 0.1f;
-					this.safetyCritHit += num2;
+					this.safetyCritHit += num * 0.1f;
 				}
 			}
 			return false;
@@ -129,7 +128,7 @@ namespace CustomAttributes
 
 		public bool ShouldCritHeal(bool smallHeal = false)
 		{
-			float num = this.CalculateFinalCritHealRate(0f);
+			float num = this.CalculateFinalCritHealRate();
 			if (smallHeal)
 			{
 				num *= 0.5f;
@@ -143,8 +142,7 @@ namespace CustomAttributes
 				}
 				else
 				{
-					float num2 = num * 0.1f;
-					this.safetyCritHeal += num2;
+					this.safetyCritHeal += num * 0.1f;
 				}
 			}
 			return false;
@@ -182,7 +180,7 @@ namespace CustomAttributes
 
 		public float ProcessCriticalScaling(float amount)
 		{
-			return CustomAttributeHelper.Rounder(amount * CalculateFinalScalingCrit(0f));
+			return CustomAttributeHelper.Rounder(amount * this.CalculateFinalScalingCrit());
 		}
 		#endregion
 
@@ -221,7 +219,7 @@ namespace CustomAttributes
 			{
 				return false;
 			}
-			float num = this.CalculateFinalAvoidance(0f);
+			float num = this.CalculateFinalAvoidance();
 			if (num >= 1f)
 			{
 				if (UnityEngine.Random.Range(1, 101) <= num + this.safetyAvoidance)
@@ -231,8 +229,7 @@ namespace CustomAttributes
 				}
 				else
 				{
-					float num2 = num * 0.1f;
-					this.safetyAvoidance += num2;
+					this.safetyAvoidance += num * 0.1f;
 				}
 			}
 			return false;
@@ -286,7 +283,7 @@ namespace CustomAttributes
 
 		public void DoLeech(float totalDamage)
 		{
-			float num = this.CalculateFinalLeech(0f);
+			float num = this.CalculateFinalLeech();
 			if (num <= 0f)
 			{
 				return;
@@ -320,7 +317,7 @@ namespace CustomAttributes
 
 		public bool ShouldSelfCritFromAI()
 		{
-			float num = this.CalculateFinalSelfCrit(0f);
+			float num = this.CalculateFinalSelfCrit();
 			return num >= 1f && UnityEngine.Random.Range(1, 101) <= num;
 		}
 
@@ -725,17 +722,12 @@ namespace CustomAttributes
 							int num = _damage.IndexOf(damageType.Type);
 							if (_damage[num] != null && _damage[num].Damage > 0f)
 							{
-								float num2 = component.ProcessCriticalScaling(_damage[num].Damage);
-								_damage[num].Damage = num2;
+								_damage[num].Damage = component.ProcessCriticalScaling(_damage[num].Damage);
 							}
 						}
 						_dealerChar.CharacterUI.ShowInfoNotification("CRIT! " + ((int)_damage.TotalDamage).ToString());
 						TextDisplayManager.RegisterAttEvent(__instance.CenterPosition + new Vector3(0f, 0.4f, 0f), "CRIT!", Color.red);
-						Action<Character, Character, float> onCharacterCritEvent = CustomAttributesBase.Instance.OnCharacterCritEvent;
-						if (onCharacterCritEvent != null)
-						{
-							onCharacterCritEvent(_dealerChar, __instance, _damage.TotalDamage);
-						}
+						CustomAttributesBase.Instance.OnCharacterCritEvent?.Invoke(_dealerChar, __instance, _damage.TotalDamage);
 					}
 					component.DoLeech(_damage.TotalDamage);
 					return;
@@ -751,11 +743,7 @@ namespace CustomAttributes
 					if (component2.ShouldAvoid())
 					{
 						__instance.CharacterUI.ShowInfoNotification("Miss! " + _damage.TotalDamage.ToString());
-						Action<Character, Character, float> onCharacterAvoidEvent = CustomAttributesBase.Instance.OnCharacterAvoidEvent;
-						if (onCharacterAvoidEvent != null)
-						{
-							onCharacterAvoidEvent(__instance, _dealerChar, _damage.TotalDamage);
-						}
+						CustomAttributesBase.Instance.OnCharacterAvoidEvent?.Invoke(__instance, _dealerChar, _damage.TotalDamage);
 						_damage.Clear();
 						_knockBack = 0f;
 						TextDisplayManager.RegisterAttEvent(__instance.CenterPosition + new Vector3(0f, 0.4f, 0f), "Miss!", Color.gray);
@@ -768,17 +756,12 @@ namespace CustomAttributes
 							int num3 = _damage.IndexOf(damageType2.Type);
 							if (_damage[num3] != null && _damage[num3].Damage > 0f)
 							{
-								float num4 = component2.ProcessSelfCritical(_damage[num3].Damage);
-								_damage[num3].Damage = num4;
+								_damage[num3].Damage = component2.ProcessSelfCritical(_damage[num3].Damage);
 							}
 						}
 						__instance.CharacterUI.ShowInfoNotification("Crushd!: " + ((int)_damage.TotalDamage).ToString());
 						TextDisplayManager.RegisterAttEvent(__instance.CenterPosition + new Vector3(0f, 0.4f, 0f), "Crush!", Color.yellow);
-						Action<Character, Character, float> onCharacterSelfCritFromAI = CustomAttributesBase.Instance.OnCharacterSelfCritFromAI;
-						if (onCharacterSelfCritFromAI != null)
-						{
-							onCharacterSelfCritFromAI(__instance, _dealerChar, _damage.TotalDamage);
-						}
+						CustomAttributesBase.Instance.OnCharacterSelfCritFromAI?.Invoke(__instance, _dealerChar, _damage.TotalDamage);
 					}
 				}
 			}
@@ -816,11 +799,7 @@ namespace CustomAttributes
 				if (flag)
 				{
 					float num = component.ProcessCriticalScaling(_quantity);
-					Action<Character, float> onCharacterCritHealEvent = CustomAttributesBase.Instance.OnCharacterCritHealEvent;
-					if (onCharacterCritHealEvent != null)
-					{
-						onCharacterCritHealEvent(__instance.m_character, _quantity);
-					}
+					CustomAttributesBase.Instance.OnCharacterCritHealEvent?.Invoke(__instance.m_character, _quantity);
 					_quantity = num;
 					__instance.m_character.CharacterUI.ShowInfoNotification("CritHeal! " + num.ToString());
 				}
