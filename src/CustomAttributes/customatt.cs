@@ -41,12 +41,12 @@ namespace CustomAttributes
 
 		public float GetManualCritRate()
 		{
-			float num = 0f;
+			float total = 0f;
 			foreach (KeyValuePair<string, float> keyValuePair in CustomAttributeComponent.ManualCritRate)
 			{
-				num += keyValuePair.Value;
+				total += keyValuePair.Value;
 			}
-			return num;
+			return total;
 		}
 
 		public float CalculateFinalCritRate(float additionalCrit = 0f)
@@ -64,17 +64,17 @@ namespace CustomAttributes
 			{
 				return false;
 			}
-			float num = this.CalculateFinalCritRate();
-			if (num >= 1f)
+			float critRate = this.CalculateFinalCritRate();
+			if (critRate >= 1f)
 			{
-				if (UnityEngine.Random.Range(1, 101) <= num + this.safetyCritHit)
+				if (UnityEngine.Random.Range(1, 101) <= critRate + this.safetyCritHit)
 				{
 					this.safetyCritHit = 0f;
 					return true;
 				}
 				else
 				{
-					this.safetyCritHit += num * 0.1f;
+					this.safetyCritHit += critRate * 0.1f;
 				}
 			}
 			return false;
@@ -109,12 +109,12 @@ namespace CustomAttributes
 
 		public float GetManualCritHeal()
 		{
-			float num = 0f;
+			float total = 0f;
 			foreach (KeyValuePair<string, float> keyValuePair in CustomAttributeComponent.ManualCritHeal)
 			{
-				num += keyValuePair.Value;
+				total += keyValuePair.Value;
 			}
-			return num;
+			return total;
 		}
 
 		public float CalculateFinalCritHealRate(float additionalCritHeal = 0f)
@@ -128,21 +128,21 @@ namespace CustomAttributes
 
 		public bool ShouldCritHeal(bool smallHeal = false)
 		{
-			float num = this.CalculateFinalCritHealRate();
+			float critHealRate = this.CalculateFinalCritHealRate();
 			if (smallHeal)
 			{
-				num *= 0.5f;
+				critHealRate *= 0.5f;
 			}
-			if (num >= 1f)
+			if (critHealRate >= 1f)
 			{
-				if (UnityEngine.Random.Range(1, 101) <= num + this.safetyCritHeal)
+				if (UnityEngine.Random.Range(1, 101) <= critHealRate + this.safetyCritHeal)
 				{
 					this.safetyCritHeal = 0f;
 					return true;
 				}
 				else
 				{
-					this.safetyCritHeal += num * 0.1f;
+					this.safetyCritHeal += critHealRate * 0.1f;
 				}
 			}
 			return false;
@@ -161,12 +161,12 @@ namespace CustomAttributes
 
 		public float GetManualCritScaling()
 		{
-			float num = 0f;
+			float total = 0f;
 			foreach (KeyValuePair<string, float> keyValuePair in CustomAttributeComponent.ManualCritScaling)
 			{
-				num += keyValuePair.Value;
+				total += keyValuePair.Value;
 			}
-			return num;
+			return total;
 		}
 
 		public float CalculateFinalScalingCrit(float extraScalingCrit = 0f)
@@ -196,12 +196,12 @@ namespace CustomAttributes
 
 		public float GetManualAvoidance()
 		{
-			float num = 0f;
+			float total = 0f;
 			foreach (KeyValuePair<string, float> keyValuePair in CustomAttributeComponent.ManualAvoidance)
 			{
-				num += keyValuePair.Value;
+				total += keyValuePair.Value;
 			}
-			return num;
+			return total;
 		}
 
 		public float CalculateFinalAvoidance(float additionalAvoidance = 0f)
@@ -219,17 +219,17 @@ namespace CustomAttributes
 			{
 				return false;
 			}
-			float num = this.CalculateFinalAvoidance();
-			if (num >= 1f)
+			float avoidance = this.CalculateFinalAvoidance();
+			if (avoidance >= 1f)
 			{
-				if (UnityEngine.Random.Range(1, 101) <= num + this.safetyAvoidance)
+				if (UnityEngine.Random.Range(1, 101) <= avoidance + this.safetyAvoidance)
 				{
 					this.safetyAvoidance = 0f;
 					return true;
 				}
 				else
 				{
-					this.safetyAvoidance += num * 0.1f;
+					this.safetyAvoidance += avoidance * 0.1f;
 				}
 			}
 			return false;
@@ -264,12 +264,12 @@ namespace CustomAttributes
 
 		public float GetManualLeech()
 		{
-			float num = 0f;
+			float total = 0f;
 			foreach (KeyValuePair<string, float> keyValuePair in CustomAttributeComponent.ManualLeech)
 			{
-				num += keyValuePair.Value;
+				total += keyValuePair.Value;
 			}
-			return num;
+			return total;
 		}
 
 		public float CalculateFinalLeech(float additionalLeech = 0f)
@@ -283,21 +283,21 @@ namespace CustomAttributes
 
 		public void DoLeech(float totalDamage)
 		{
-			float num = this.CalculateFinalLeech();
-			if (num <= 0f)
+			float leech = this.CalculateFinalLeech();
+			if (leech <= 0f)
 			{
 				return;
 			}
-			float amount = CustomAttributeHelper.Rounder(num / 100f * totalDamage);
-			float num2 = this.parentPlayer.Stats.CurrentStamina / this.parentPlayer.Stats.ActiveMaxStamina;
-			float num3 = this.parentPlayer.Stats.CurrentMana / this.parentPlayer.Stats.ActiveMaxMana;
-			if (num2 <= num3 || this.parentPlayer.Mana <= 0f)
+			float amount = CustomAttributeHelper.Rounder(leech / 100f * totalDamage);
+			float staminaRatio = this.parentPlayer.Stats.CurrentStamina / this.parentPlayer.Stats.ActiveMaxStamina;
+			float manaRatio = this.parentPlayer.Stats.CurrentMana / this.parentPlayer.Stats.ActiveMaxMana;
+			if (staminaRatio <= manaRatio || this.parentPlayer.Mana <= 0f)
 			{
 				this.parentPlayer.CharacterUI.ShowInfoNotification("Leech " + amount.ToString() + " to Stam");
 				this.parentPlayer.Stats.AffectStamina(amount);
 				return;
 			}
-			if (this.parentPlayer.Mana > 0f && num3 < num2)
+			if (this.parentPlayer.Mana > 0f && manaRatio < staminaRatio)
 			{
 				this.parentPlayer.CharacterUI.ShowInfoNotification("Leech " + amount.ToString() + " to Mana");
 				this.parentPlayer.Stats.RestaureMana(new Tag[3], amount);
@@ -317,14 +317,14 @@ namespace CustomAttributes
 
 		public bool ShouldSelfCritFromAI()
 		{
-			float num = this.CalculateFinalSelfCrit();
-			return num >= 1f && UnityEngine.Random.Range(1, 101) <= num;
+			float selfCritRate = this.CalculateFinalSelfCrit();
+			return selfCritRate >= 1f && UnityEngine.Random.Range(1, 101) <= selfCritRate;
 		}
 
 		public float ProcessSelfCritical(float amount)
 		{
-			float num = CustomAttributeManager.AIcritScaling / 100f + 1f;
-			return CustomAttributeHelper.Rounder(amount * num);
+			float multiplier = CustomAttributeManager.AIcritScaling / 100f + 1f;
+			return CustomAttributeHelper.Rounder(amount * multiplier);
 		}
 		#endregion
 	}
@@ -354,15 +354,15 @@ namespace CustomAttributes
 			{
 				return 0f;
 			}
-			float num = 0f;
+			float total = 0f;
 			foreach (KeyValuePair<int, float> keyValuePair in CustomAttributeHelper.PassivesCritRate)
 			{
 				if (player.Inventory.SkillKnowledge.IsItemLearned(keyValuePair.Key))
 				{
-					num += keyValuePair.Value;
+					total += keyValuePair.Value;
 				}
 			}
-			return num;
+			return total;
 		}
 
 		public static void StatusCritRateStore(string skillID, float value)
@@ -376,7 +376,7 @@ namespace CustomAttributes
 			{
 				return 0f;
 			}
-			float num = 0f;
+			float total = 0f;
 			foreach (KeyValuePair<string, float> keyValuePair in CustomAttributeHelper.StatusCritRate)
 			{
 				string key = keyValuePair.Key;
@@ -384,11 +384,11 @@ namespace CustomAttributes
 				{
 					if (player.StatusEffectMngr.HasStatusEffect(key))
 					{
-						num += player.StatusEffectMngr.GetStatusLevel(key) * keyValuePair.Value;
+						total += player.StatusEffectMngr.GetStatusLevel(key) * keyValuePair.Value;
 					}
 				}
 			}
-			return num;
+			return total;
 		}
 
 		public static void StatusCritCancelerStore(string skillID, float value = 0f)
@@ -413,15 +413,15 @@ namespace CustomAttributes
 			{
 				return 0f;
 			}
-			float num = 0f;
+			float total = 0f;
 			foreach (KeyValuePair<int, float> keyValuePair in CustomAttributeHelper.PassivesCritHeal)
 			{
 				if (player.Inventory.SkillKnowledge.IsItemLearned(keyValuePair.Key))
 				{
-					num += keyValuePair.Value;
+					total += keyValuePair.Value;
 				}
 			}
-			return num;
+			return total;
 		}
 
 		public static void StatusCritHealStore(string skillID, float value)
@@ -435,7 +435,7 @@ namespace CustomAttributes
 			{
 				return 0f;
 			}
-			float num = 0f;
+			float total = 0f;
 			foreach (KeyValuePair<string, float> keyValuePair in CustomAttributeHelper.StatusCritHeal)
 			{
 				string key = keyValuePair.Key;
@@ -443,11 +443,11 @@ namespace CustomAttributes
 				{
 					if (player.StatusEffectMngr.HasStatusEffect(key))
 					{
-						num += player.StatusEffectMngr.GetStatusLevel(key) * keyValuePair.Value;
+						total += player.StatusEffectMngr.GetStatusLevel(key) * keyValuePair.Value;
 					}
 				}
 			}
-			return num;
+			return total;
 		}
 		#endregion
 
@@ -467,15 +467,15 @@ namespace CustomAttributes
 			{
 				return 0f;
 			}
-			float num = 0f;
+			float total = 0f;
 			foreach (KeyValuePair<int, float> keyValuePair in CustomAttributeHelper.PassivesCritScaling)
 			{
 				if (player.Inventory.SkillKnowledge.IsItemLearned(keyValuePair.Key))
 				{
-					num += keyValuePair.Value;
+					total += keyValuePair.Value;
 				}
 			}
-			return num;
+			return total;
 		}
 
 		public static void StatusCritScalingStore(string skillID, float value)
@@ -489,7 +489,7 @@ namespace CustomAttributes
 			{
 				return 0f;
 			}
-			float num = 0f;
+			float total = 0f;
 			foreach (KeyValuePair<string, float> keyValuePair in CustomAttributeHelper.StatusCritScaling)
 			{
 				string key = keyValuePair.Key;
@@ -497,11 +497,11 @@ namespace CustomAttributes
 				{
 					if (player.StatusEffectMngr.HasStatusEffect(key))
 					{
-						num += player.StatusEffectMngr.GetStatusLevel(key) * keyValuePair.Value;
+						total += player.StatusEffectMngr.GetStatusLevel(key) * keyValuePair.Value;
 					}
 				}
 			}
-			return num;
+			return total;
 		}
 		#endregion
 
@@ -523,15 +523,15 @@ namespace CustomAttributes
 			{
 				return 0f;
 			}
-			float num = 0f;
+			float total = 0f;
 			foreach (KeyValuePair<int, float> keyValuePair in CustomAttributeHelper.PassivesAvoidance)
 			{
 				if (player.Inventory.SkillKnowledge.IsItemLearned(keyValuePair.Key))
 				{
-					num += keyValuePair.Value;
+					total += keyValuePair.Value;
 				}
 			}
-			return num;
+			return total;
 		}
 
 		public static void StatusAvoidanceStore(string skillID, float value)
@@ -545,7 +545,7 @@ namespace CustomAttributes
 			{
 				return 0f;
 			}
-			float num = 0f;
+			float total = 0f;
 			foreach (KeyValuePair<string, float> keyValuePair in CustomAttributeHelper.StatusAvoidance)
 			{
 				string key = keyValuePair.Key;
@@ -553,11 +553,11 @@ namespace CustomAttributes
 				{
 					if (player.StatusEffectMngr.HasStatusEffect(key))
 					{
-						num += player.StatusEffectMngr.GetStatusLevel(key) * keyValuePair.Value;
+						total += player.StatusEffectMngr.GetStatusLevel(key) * keyValuePair.Value;
 					}
 				}
 			}
-			return num;
+			return total;
 		}
 
 		public static void StatusAvoidCancelerStore(string skillID, float value = 0f)
@@ -582,15 +582,15 @@ namespace CustomAttributes
 			{
 				return 0f;
 			}
-			float num = 0f;
+			float total = 0f;
 			foreach (KeyValuePair<int, float> keyValuePair in CustomAttributeHelper.PassivesLeech)
 			{
 				if (player.Inventory.SkillKnowledge.IsItemLearned(keyValuePair.Key))
 				{
-					num += keyValuePair.Value;
+					total += keyValuePair.Value;
 				}
 			}
-			return num;
+			return total;
 		}
 
 		public static void StatusLeechStore(string skillID, float value)
@@ -604,7 +604,7 @@ namespace CustomAttributes
 			{
 				return 0f;
 			}
-			float num = 0f;
+			float total = 0f;
 			foreach (KeyValuePair<string, float> keyValuePair in CustomAttributeHelper.StatusLeech)
 			{
 				string key = keyValuePair.Key;
@@ -612,11 +612,11 @@ namespace CustomAttributes
 				{
 					if (player.StatusEffectMngr.HasStatusEffect(key))
 					{
-						num += player.StatusEffectMngr.GetStatusLevel(key) * keyValuePair.Value;
+						total += player.StatusEffectMngr.GetStatusLevel(key) * keyValuePair.Value;
 					}
 				}
 			}
-			return num;
+			return total;
 		}
 		#endregion
 
@@ -636,15 +636,15 @@ namespace CustomAttributes
 			{
 				return 0f;
 			}
-			float num = 0f;
+			float total = 0f;
 			foreach (KeyValuePair<int, float> keyValuePair in CustomAttributeHelper.PassivesSelfCrit)
 			{
 				if (player.Inventory.SkillKnowledge.IsItemLearned(keyValuePair.Key))
 				{
-					num += keyValuePair.Value;
+					total += keyValuePair.Value;
 				}
 			}
-			return num;
+			return total;
 		}
 
 		public static void StatusSelfCritStore(string skillID, float value)
@@ -658,7 +658,7 @@ namespace CustomAttributes
 			{
 				return 0f;
 			}
-			float num = 0f;
+			float total = 0f;
 			foreach (KeyValuePair<string, float> keyValuePair in CustomAttributeHelper.StatusSelfCrit)
 			{
 				string key = keyValuePair.Key;
@@ -666,11 +666,11 @@ namespace CustomAttributes
 				{
 					if (player.StatusEffectMngr.HasStatusEffect(key))
 					{
-						num += player.StatusEffectMngr.GetStatusLevel(key) * keyValuePair.Value;
+						total += player.StatusEffectMngr.GetStatusLevel(key) * keyValuePair.Value;
 					}
 				}
 			}
-			return num;
+			return total;
 		}
 		#endregion
 	}
@@ -719,10 +719,10 @@ namespace CustomAttributes
 					{
 						foreach (DamageType damageType in _damage.List)
 						{
-							int num = _damage.IndexOf(damageType.Type);
-							if (_damage[num] != null && _damage[num].Damage > 0f)
+							int index = _damage.IndexOf(damageType.Type);
+							if (_damage[index] != null && _damage[index].Damage > 0f)
 							{
-								_damage[num].Damage = component.ProcessCriticalScaling(_damage[num].Damage);
+								_damage[index].Damage = component.ProcessCriticalScaling(_damage[index].Damage);
 							}
 						}
 						_dealerChar.CharacterUI.ShowInfoNotification("CRIT! " + ((int)_damage.TotalDamage).ToString());
@@ -734,13 +734,13 @@ namespace CustomAttributes
 				}
 				if (__instance.IsLocalPlayer && _dealerChar.IsAI)
 				{
-					CustomAttributeComponent component2 = __instance.GetComponent<CustomAttributeComponent>();
-					if (component2 == null)
+					CustomAttributeComponent component = __instance.GetComponent<CustomAttributeComponent>();
+					if (component == null)
 					{
 						UnityEngine.Debug.LogError("Hit AttComponent Null!");
 						return;
 					}
-					if (component2.ShouldAvoid())
+					if (component.ShouldAvoid())
 					{
 						__instance.CharacterUI.ShowInfoNotification("Miss! " + _damage.TotalDamage.ToString());
 						CustomAttributesBase.Instance.OnCharacterAvoidEvent?.Invoke(__instance, _dealerChar, _damage.TotalDamage);
@@ -749,14 +749,14 @@ namespace CustomAttributes
 						TextDisplayManager.RegisterAttEvent(__instance.CenterPosition + new Vector3(0f, 0.4f, 0f), "Miss!", Color.gray);
 						return;
 					}
-					if (component2.ShouldSelfCritFromAI())
+					if (component.ShouldSelfCritFromAI())
 					{
-						foreach (DamageType damageType2 in _damage.List)
+						foreach (DamageType damageType in _damage.List)
 						{
-							int num3 = _damage.IndexOf(damageType2.Type);
-							if (_damage[num3] != null && _damage[num3].Damage > 0f)
+							int index = _damage.IndexOf(damageType.Type);
+							if (_damage[index] != null && _damage[index].Damage > 0f)
 							{
-								_damage[num3].Damage = component2.ProcessSelfCritical(_damage[num3].Damage);
+								_damage[index].Damage = component.ProcessSelfCritical(_damage[index].Damage);
 							}
 						}
 						__instance.CharacterUI.ShowInfoNotification("Crushd!: " + ((int)_damage.TotalDamage).ToString());
@@ -787,21 +787,21 @@ namespace CustomAttributes
 					UnityEngine.Debug.LogError("AffectHealth AttComponent Null!");
 					return;
 				}
-				bool flag;
+				bool critHeal;
 				if (_quantity < 5f)
 				{
-					flag = component.ShouldCritHeal(true);
+					critHeal = component.ShouldCritHeal(true);
 				}
 				else
 				{
-					flag = component.ShouldCritHeal(false);
+					critHeal = component.ShouldCritHeal(false);
 				}
-				if (flag)
+				if (critHeal)
 				{
-					float num = component.ProcessCriticalScaling(_quantity);
+					float critQuantity = component.ProcessCriticalScaling(_quantity);
 					CustomAttributesBase.Instance.OnCharacterCritHealEvent?.Invoke(__instance.m_character, _quantity);
-					_quantity = num;
-					__instance.m_character.CharacterUI.ShowInfoNotification("CritHeal! " + num.ToString());
+					_quantity = critQuantity;
+					__instance.m_character.CharacterUI.ShowInfoNotification("CritHeal! " + critQuantity.ToString());
 				}
 			}
 		}
@@ -884,9 +884,9 @@ namespace CustomAttributes
 
 		public static void RegisterAttEvent(Vector3 position, string attEventText, Color attEventColor)
 		{
-			TextInfo item = new TextInfo(position);
-			AttEvent.Add(item);
-			item.refTexts = BorrowOrCreateTexts(attEventText, attEventColor);
+			TextInfo textInfo = new TextInfo(position);
+			AttEvent.Add(textInfo);
+			textInfo.refTexts = BorrowOrCreateTexts(attEventText, attEventColor);
 		}
 
 		internal static void Init()
@@ -905,13 +905,13 @@ namespace CustomAttributes
 
 		internal static void Update()
 		{
-			for (int num = AttEvent.Count - 1; num >= 0; num--)
+			for (int index = AttEvent.Count - 1; index >= 0; index--)
 			{
-				TextInfo textInfo = AttEvent[num];
+				TextInfo textInfo = AttEvent[index];
 				if (Time.time - textInfo.hitTime > 1.5f)
 				{
 					ReturnTexts(textInfo);
-					AttEvent.RemoveAt(num);
+					AttEvent.RemoveAt(index);
 				}
 				else
 				{
@@ -919,28 +919,28 @@ namespace CustomAttributes
 					{
 						Text text = textInfo.refTexts[i];
 						SplitPlayer splitPlayer = SplitScreenManager.Instance.LocalPlayers[i];
-						bool flag;
+						bool menuOpen;
 						if (!MenuManager.Instance.IsMapDisplayed)
 						{
 							MenuPanel currentMenu = splitPlayer.AssignedCharacter.CharacterUI.GetCurrentMenu();
-							flag = (currentMenu != null && currentMenu.IsDisplayed);
+							menuOpen = (currentMenu != null && currentMenu.IsDisplayed);
 						}
 						else
 						{
-							flag = true;
+							menuOpen = true;
 						}
 						Camera cameraScript = splitPlayer.CameraScript;
-						if (flag || Vector3.Distance(splitPlayer.AssignedCharacter.transform.position, textInfo.hitPos) > 50f)
+						if (menuOpen || Vector3.Distance(splitPlayer.AssignedCharacter.transform.position, textInfo.hitPos) > 50f)
 						{
 							text.gameObject.SetActive(false);
 						}
 						else
 						{
-							Vector3 vector = textInfo.hitPos + Vector3.up * (Time.time - textInfo.hitTime) * 0.5f;
-							Vector3 vector2 = cameraScript.WorldToViewportPoint(vector);
-							if (IsScreenPosVisible(ref vector2, i))
+							Vector3 textPos = textInfo.hitPos + Vector3.up * (Time.time - textInfo.hitTime) * 0.5f;
+							Vector3 screenPos = cameraScript.WorldToViewportPoint(textPos);
+							if (IsScreenPosVisible(ref screenPos, i))
 							{
-								text.transform.position = new Vector3(vector2.x, vector2.y, 0f);
+								text.transform.position = new Vector3(screenPos.x, screenPos.y, 0f);
 								text.gameObject.SetActive(true);
 							}
 						}
@@ -951,16 +951,16 @@ namespace CustomAttributes
 
 		internal static Text[] BorrowOrCreateTexts(string attEventText, Color attColor)
 		{
-			Text[] array = new Text[2];
+			Text[] texts = new Text[2];
 			for (int i = 0; i < 2; i++)
 			{
-				List<Text> list = TextPools[i];
-				if (list.Any())
+				List<Text> pool = TextPools[i];
+				if (pool.Any())
 				{
-					Text text = list.First();
-					list.RemoveAt(0);
+					Text text = pool.First();
+					pool.RemoveAt(0);
 					text.gameObject.SetActive(true);
-					array[i] = text;
+					texts[i] = text;
 					text.text = attEventText;
 					text.color = attColor;
 				}
@@ -973,16 +973,16 @@ namespace CustomAttributes
 					rectTransform.anchorMin = rectTransform.pivot;
 					rectTransform.anchorMax = rectTransform.pivot;
 					rectTransform.sizeDelta = new Vector2(200f, 50f);
-					Text text2 = gameObject.AddComponent<Text>();
-					text2.text = attEventText;
-					text2.font = DefaultFont;
-					text2.fontSize = 20;
-					text2.color = attColor;
-					text2.alignment = TextAnchor.MiddleCenter;
-					array[i] = text2;
+					Text text = gameObject.AddComponent<Text>();
+					text.text = attEventText;
+					text.font = DefaultFont;
+					text.fontSize = 20;
+					text.color = attColor;
+					text.alignment = TextAnchor.MiddleCenter;
+					texts[i] = text;
 				}
 			}
-			return array;
+			return texts;
 		}
 
 		internal static void ReturnTexts(TextInfo attEvent)
@@ -997,23 +997,23 @@ namespace CustomAttributes
 
 		private static bool IsScreenPosVisible(ref Vector3 screenPos, int splitID)
 		{
-			float num = 0f;
-			float num2 = 1080f;
+			float minY = 0f;
+			float maxY = 1080f;
 			screenPos.x *= Relative(1920f, false);
 			if (SplitScreenManager.Instance.LocalPlayerCount == 1)
 			{
 				screenPos.y *= Relative(1080f, true);
-				return screenPos.z > 0f && screenPos.x >= 0f && screenPos.x <= 1920f && screenPos.y >= num && screenPos.y <= num2;
+				return screenPos.z > 0f && screenPos.x >= 0f && screenPos.x <= 1920f && screenPos.y >= minY && screenPos.y <= maxY;
 			}
 			screenPos.y *= Relative(540f, true);
 			if (splitID == 0)
 			{
-				num = Relative(540f, true);
-				screenPos.y += num;
-				return screenPos.z > 0f && screenPos.x >= 0f && screenPos.x <= Relative(1920f, false) && screenPos.y >= num && screenPos.y <= num2;
+				minY = Relative(540f, true);
+				screenPos.y += minY;
+				return screenPos.z > 0f && screenPos.x >= 0f && screenPos.x <= Relative(1920f, false) && screenPos.y >= minY && screenPos.y <= maxY;
 			}
-			num2 = Relative(540f, true);
-			return screenPos.z > 0f && screenPos.x >= 0f && screenPos.x <= Relative(1920f, false) && screenPos.y >= num && screenPos.y <= num2;
+			maxY = Relative(540f, true);
+			return screenPos.z > 0f && screenPos.x >= 0f && screenPos.x <= Relative(1920f, false) && screenPos.y >= minY && screenPos.y <= maxY;
 		}
 
 		public static float Relative(float offset, bool height = false)
