@@ -807,7 +807,7 @@ namespace CustomAttributes
 		}
 	}
 
-	[BepInPlugin("jalrivan.customattributes", "Custom Attributes", "1.0.0")]
+	[BepInPlugin(GUID, NAME, VERSION)]
 	public class CustomAttributesBase : BaseUnityPlugin
 	{
 		public const string GUID = "jalrivan.customattributes";
@@ -845,9 +845,9 @@ namespace CustomAttributes
 		internal void Awake()
 		{
 			CustomAttributesBase.Log = base.Logger;
-			CustomAttributesBase.Log.LogMessage("Custom Attributes 1.0.0 Loaded");
+			CustomAttributesBase.Log.LogMessage(NAME + " " + VERSION + " Loaded");
 			CustomAttributesBase.Instance = this;
-			new Harmony("jalrivan.customattributes").PatchAll();
+			new Harmony(GUID).PatchAll();
 			TextDisplayManager.Init();
 		}
 
